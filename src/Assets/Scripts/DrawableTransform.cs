@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DrawableTransform {
+	public Transform transform;
+	public bool drawn;
+}

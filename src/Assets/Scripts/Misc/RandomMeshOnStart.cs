@@ -1,0 +1,14 @@
+using System;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+public class RandomMeshOnStart : MonoBehaviour
+{
+    public Mesh[] meshOptions;
+
+    public void Generate()
+    {
+        GetComponent<MeshFilter>().mesh = meshOptions[UnityEngine.Random.Range(0, meshOptions.Length)];
+        Destroy(this);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RandomCompassRotationOnStart : MonoBehaviour {
+
+	public void Rotate() {
+		transform.localEulerAngles = new Vector3(0, Random.Range(0, 4) * 90f, 0);
+	}	
+
+}

@@ -1,0 +1,15 @@
+using System;
+using DigitalRuby.PyroParticles;
+using GameConsole;
+using With;
+using Random = UnityEngine.Random;
+
+public static class SystemInit
+{
+    public static void init()
+    {
+        InventoryItemPrototypes.instance = new InventoryItemPrototypes();
+        FluidPrototypes.instance = new FluidPrototypes();
+        PropPrototypes.instance = new PropPrototypes();
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class FakePipeBody : PipeBase
+{
+    public Vector3 fromPos;
+    public Vector3 toPos;
+
+    public void Awake()
+    {
+        invalidate();
+        refreshMesh();
+    }
+
+    public void invalidate()
+    {
+        fromPos = Utils.INVALID_VECTOR3;
+        toPos = Utils.INVALID_VECTOR3;
+    }
+
+    public void refreshMesh()
+    {
+        if (toPos != Utils.INVALID_VECTOR3 && fromPos != Utils.INVALID_VECTOR3)
+        {
+            SetPipeMesh(fromPos, toPos);
+            pipeMesh.gameObject.SetActive(true);
+        }
+        else
+        {
+            pipeMesh.gameObject.SetActive(false);
+        }
+    }
+
+    public override float CurrentPipeLength()
+    {
+        return Vector3.Distance(fromPos, toPos);
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using UnityEngine;
+
+using Random = UnityEngine.Random;
+
+public class PlacementTargetProvider : MonoBehaviour
+{
+    [Flags]
+    public enum PlacementTypes
+    {
+        None = 0,
+        Pipes = 1,
+        Buildings = 2
+    }
+
+    public PlacementTypes AllowedPlacementTypes;
+
+    private void Awake()
+    {
+    }
+
+    public virtual Vector3 GetPlacementPosition(Vector3 hitPoint)
+    {
+        return hitPoint;
+    }
+
+    public virtual Vector3 GetPlacementNormal(Vector3 hitPoint)
+    {
+        return hitPoint;
+    }
+
+    public bool CanNeededBePlacedHere(PlacementTypes needed)
+    {
+        return ((AllowedPlacementTypes & needed) != 0);
+    }
+}
