@@ -1,5 +1,4 @@
 using System;
-using static Generated;
 
 public static class PropLogic
 {

@@ -43,7 +43,6 @@ public class LevelGeneratorSystem {
          }
       };
       run(0, 0);
-      this.draw();
 
       // count walls
       int count = 0;
@@ -73,6 +72,7 @@ public class LevelGeneratorSystem {
          }
          i++;
       }
+      this.draw();
    }
 
    private unsafe void setOpen(int x, int y, Direction direction, bool value) {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using With;
 using Random = System.Random;
 
 public unsafe partial struct NetUid : IEquatable<NetUid>

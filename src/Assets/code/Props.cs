@@ -1,8 +1,5 @@
 using System.Runtime.InteropServices;
-using DigitalRuby.PyroParticles;
-using GameConsole;
 using UnityEngine;
-using With;
 
 #pragma warning disable 0649
 
@@ -67,7 +64,6 @@ public unsafe partial struct Node
 	
     const int MAX_CONNECTION_POINT_COUNT = 10;
 
-    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8 * MAX_CONNECTION_POINT_COUNT)]
     fixed uint _connectionPoints[MAX_CONNECTION_POINT_COUNT * 2];
     
     public FluidPrototypeId bucketItem;
@@ -126,10 +122,20 @@ public unsafe struct Prop
     public Vec3f position;
     public Vec3f eulerRotation;
 
-    [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_NODE_COUNT * 2 * 4)]
     private fixed uint _nodeIds[MAX_NODE_COUNT * 2]; // allocate space to max size, in case we upgrade in place
 
-    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 40)]
+    public NodeHandle getNode(int i)
+    {
+        return new NodeHandle {real = new SlabHandle {v = (int) _nodeIds[i * 2], generation = _nodeIds[i * 2 + 1]}};
+    }
+
+    public void addNode(NodeHandle handle)
+    {
+        _nodeIds[nodeCount * 2] = (uint) handle.real.v;
+        _nodeIds[nodeCount * 2 + 1] = handle.real.generation;
+        nodeCount++;
+    }
+
     public PropExtraData data;
 
     public PropHandle getHandleToSelf()

@@ -1,7 +1,4 @@
 using System;
-using DigitalRuby.PyroParticles;
-using GameConsole;
-using With;
 using Random = UnityEngine.Random;
 
 public static class SystemInit

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Unity.Collections.LowLevel.Unsafe;
 using System.Linq;
 using System.IO;
 using Topten.JsonKit;
@@ -25,6 +24,7 @@ public class SystemHolder : MonoBehaviour
     [HideInInspector]
     public FirstPersonController playerObject = null;
     public NetUid playerId;
+    string serverAddress;
 
     static object mutex = new object();
 
@@ -52,6 +52,8 @@ public class SystemHolder : MonoBehaviour
             playerId = new NetUid((string)settings["playerId"]);
         }
         catch {}
+
+        serverAddress = settings.GetValueOrDefault("serverAddress") as string;
     }
 
     void saveSettings()
@@ -59,6 +61,8 @@ public class SystemHolder : MonoBehaviour
         Dictionary<string, object> settings = new Dictionary<string, object>();
 
         settings["playerId"] = playerId.ToString();
+        if (serverAddress != null)
+            settings["serverAddress"] = serverAddress;
 
         Directory.CreateDirectory(profileFolder);
         File.WriteAllText(settingsFilePath, Json.Format(settings));
@@ -206,13 +210,13 @@ public class SystemHolder : MonoBehaviour
         if (InputFixed.GetKeyDown(KeyCode.J))
         {
             networkManager.Dispose();
-            networkManager = new Client("game-host.example");
+            networkManager = new Client(serverAddress ?? "game-host.example");
         }
 
         if (InputFixed.GetKeyDown(KeyCode.K))
         {
             networkManager.Dispose();
-            networkManager = new Client("203.0.113.10");
+            networkManager = new Client(serverAddress ?? "203.0.113.10");
         }
 
         if (InputFixed.GetKeyDown(KeyCode.L))

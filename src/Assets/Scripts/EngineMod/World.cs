@@ -28,6 +28,30 @@ public class World
 		yield return nodes.slabs;
 		yield return connectionPoints.slabs;
 	}
+	public unsafe byte[] save()
+	{
+		var size = sizeof(WorldData);
+		foreach(var part in parts())
+			size += sizeof(int) + part.sizeInBytes;
+
+		var bytes = new byte[size];
+		var offset = 0;
+		fixed(byte* ptr = bytes)
+		{
+			*(WorldData*)(ptr + offset) = data;
+			offset += sizeof(WorldData);
+		}
+		foreach(var part in parts())
+		{
+			var len = part.sizeInBytes;
+			BitConverter.TryWriteBytes(new Span<byte>(bytes, offset, sizeof(int)), len);
+			offset += sizeof(int);
+
+			Marshal.Copy((IntPtr)part.bytes, bytes, offset, len);
+			offset += len;
+		}
+		return bytes;
+	}
 	public unsafe void load(byte[] bytes)
 	{
 		var offset = 0;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 public class RandomMeshOnStart : MonoBehaviour
 {

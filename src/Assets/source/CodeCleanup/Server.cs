@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using UnityEngine.Assertions;
 using Debug = UnityEngine.Debug;
 
 public unsafe partial class Server : NetworkManager

@@ -22,6 +22,9 @@ public class PlatformInteraction : InteractionMode
 
     PlatformPointNetworkIdentifier startPosition = PlatformPointNetworkIdentifier.INVALID;
 
+    // the surfaces a platform can stand on (those with a PlacementTargetProvider)
+    public LayerMask placableLayers = ~0;
+
     public override void SetupMode(VisualElement root, string toolInfoElementName)
     {
         base.SetupMode(root, toolInfoElementName);
@@ -61,6 +64,104 @@ public class PlatformInteraction : InteractionMode
         platformHologramEnd.landing.SetActive(false);
         platformHologramEnd.strip.SetActive(false);
     
+    }
+
+    public override unsafe void ModeUpdate()
+    {
+        var world = SystemHolder.instance.world;
+
+        if (Input.mouseScrollDelta.y != 0)
+        {
+            _currentInteractionRange = Mathf.Clamp(
+                _currentInteractionRange + Mathf.Sign(Input.mouseScrollDelta.y) * interactionRangeStep,
+                minInteractionRange, maxInteractionRange);
+        }
+
+        // the platform placed last comes from an action: once the world has it, it is the start
+        if (!startPosition.isInvalid() && !startPosition.isPlatform)
+        {
+            var placed = PlatformLogic.tryGetPlatformAt(world, startPosition.u.position);
+            if (placed != null)
+            {
+                startPosition = new PlatformPointNetworkIdentifier(placed);
+            }
+        }
+
+        var targetPlatformBehaviour = getPlatformUnderCursor();
+        var attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(interactorTransform.position,
+            interactorTransform.forward, currentInteractionRange, placableLayers);
+        var finalPositions = calculateFinalPositions(targetPlatformBehaviour, attachSurfaceAtCursor);
+
+        Prop* targetPlatform = targetPlatformBehaviour != null ? targetPlatformBehaviour.tryGetProp() : null;
+        Prop* startPlatform = startPosition.isPlatform ? startPosition.u.platform.tryGet(world) : null;
+        bool placing = !startPosition.isInvalid();
+        if (placing && !finalPositions.endIdentifier.isPlatform)
+        {
+            targetPlatform = null;
+        }
+
+        bool targetPlatformIsInvalidConnectionTarget = targetPlatform != null &&
+            !PlatformLogic.canLink(world, placing ? startPlatform : null, targetPlatform);
+        bool hasEnd = placing && finalPositions.start != Utils.INVALID_VECTOR3 && finalPositions.end != Utils.INVALID_VECTOR3;
+        bool segmentTooLong = hasEnd && (finalPositions.end - finalPositions.start).sqrMagnitude > maxSegmentLength * maxSegmentLength;
+        bool startGrounded = startPosition.isPlatform
+            ? startPlatform != null && startPlatform->data.platform.grounded
+            : startPosition.grounded;
+        bool tryingToPlaceSecondFloatingPlatform = hasEnd && !finalPositions.endIdentifier.isPlatform &&
+                                                   !finalPositions.endIdentifier.grounded && !startGrounded;
+        bool placementError = segmentTooLong || tryingToPlaceSecondFloatingPlatform ||
+                              targetPlatformIsInvalidConnectionTarget;
+
+        updateToolLabels(targetPlatform, targetPlatformIsInvalidConnectionTarget, attachSurfaceAtCursor, segmentTooLong,
+            tryingToPlaceSecondFloatingPlatform);
+        updateHolograms(targetPlatform != null ? targetPlatformBehaviour : null, finalPositions.start,
+            finalPositions.end, placementError);
+
+        if (Input.GetMouseButtonDown(0))
+        {
+            if (!placing)
+            {
+                if (targetPlatform != null && !targetPlatformIsInvalidConnectionTarget)
+                {
+                    startPosition = new PlatformPointNetworkIdentifier(targetPlatform);
+                }
+                else if (targetPlatform == null && finalPositions.start != Utils.INVALID_VECTOR3)
+                {
+                    startPosition = new PlatformPointNetworkIdentifier((Vec3f)finalPositions.start, true);
+                }
+            }
+            else if (hasEnd && !placementError)
+            {
+                // a new platform takes one Platform item, as a light takes a Light Unit
+                int cost = (startPosition.isPlatform ? 0 : 1) + (finalPositions.endIdentifier.isPlatform ? 0 : 1);
+                if (world.data.inventory.getCount(InventoryItemPrototypeId.Platform) >= cost)
+                {
+                    SystemHolder.instance.inputActionManager.add(new PlacePlatformData
+                    {
+                        start = startPosition,
+                        end = finalPositions.endIdentifier
+                    });
+                    // the new platform starts the next segment; connecting to an existing one ends the placing
+                    startPosition = finalPositions.endIdentifier.isPlatform
+                        ? PlatformPointNetworkIdentifier.INVALID
+                        : finalPositions.endIdentifier;
+                }
+            }
+        }
+        else if (Input.GetMouseButtonDown(1))
+        {
+            if (placing)
+            {
+                startPosition = PlatformPointNetworkIdentifier.INVALID;
+            }
+            else if (targetPlatform != null)
+            {
+                SystemHolder.instance.inputActionManager.add(new DeletePlatformData
+                {
+                    platform = new PropNetworkIdentifier(targetPlatform)
+                });
+            }
+        }
     }
 
     private unsafe void updateToolLabels(Prop* targetPlatform, bool targetPlatformIsInvalidConnectionTarget, Utils.PlacementInfo attachSurfaceAtCursor, bool segmentTooLong, bool tryingToPlaceSecondFloatingPlatform)

@@ -1,0 +1,4 @@
+public interface IAmMovable
+{
+    PropHandle GetHandle();
+}
