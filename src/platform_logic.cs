@@ -82,7 +82,7 @@ public static class PlatformLogic
 		return handle;
 	}
 
-	// unlinks its neighbours, gives its Platform item back, and the platform leaves the world
+	// unlinks its neighbours, and the platform leaves the world
 	public unsafe static void tryDelete(World world, Prop* prop)
 	{
 		if (prop == null || (*prop).prototypeId != PropPrototypeId.Platform)
@@ -100,7 +100,6 @@ public static class PlatformLogic
 				(*neighbour).data.platform.previous = default;
 		}
 
-		world.data.inventory.adjustCount(InventoryItemPrototypeId.Platform, 1);
 		InputActionManager.removeProp(world, prop);
 	}
 }

@@ -118,8 +118,13 @@ namespace UnityEngine
 			}
 		}
 
-		internal static bool IsSerialized(FieldInfo f) =>
-			!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
+		internal static bool IsSerialized(FieldInfo f)
+		{
+			var t = f.FieldType;
+			if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))) return false;
+			return !t.IsPointer && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t) &&
+				(!t.IsGenericType || t.GetGenericTypeDefinition() == typeof(List<>));
+		}
 
 		static void CopyFields(object src, object dst, Dictionary<object, object> map, FieldInfo[] fields)
 		{

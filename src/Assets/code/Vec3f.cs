@@ -23,11 +23,11 @@ public struct Vec3f : IEquatable<Vec3f>
     public static bool operator ==(Vec3f a, Vec3f b) => a.Equals(b);
     public static bool operator !=(Vec3f a, Vec3f b) => !a.Equals(b);
 
-    // mixed with Vector3 (both convert implicitly, so these pick the operator)
+    // mixed with Vector3 (both convert implicitly, so these pick the operator); equality as Vector3 has it
     public static Vec3f operator -(Vec3f a, Vector3 b) => a - (Vec3f) b;
     public static Vec3f operator -(Vector3 a, Vec3f b) => (Vec3f) a - b;
-    public static bool operator ==(Vec3f a, Vector3 b) => a.Equals((Vec3f) b);
-    public static bool operator !=(Vec3f a, Vector3 b) => !a.Equals((Vec3f) b);
+    public static bool operator ==(Vec3f a, Vector3 b) => (Vector3) a == b;
+    public static bool operator !=(Vec3f a, Vector3 b) => (Vector3) a != b;
 
     public bool Equals(Vec3f other)
     {

@@ -386,6 +386,7 @@ public class JunkObjectBehavior : PropBehaviour, IDisintegrate
     {
         base.resetVisualisation();
         this.meshIndex = tryGetProp()->data.junk.meshIndex;
+        this.neededItem = (InventoryItemPrototypeId)tryGetProp()->data.junk.neededItem;
 
         this.GetComponent<MeshFilter>().mesh = this.meshes[this.meshIndex];
     }

@@ -1,0 +1,52 @@
+using System.IO;
+using Xunit;
+using static Worlds;
+
+public unsafe class NetworkTests
+{
+    [Fact]
+    public void aClientJoinsTheServersWorldAndItsActionsAreAppliedThere()
+    {
+        using var server = new HostProcess();
+        using var client = new HostProcess();
+        var world = empty();
+        Prop* cell = add(world, PropPrototypeId.CollectablePowerCell, 0, 1.45f, 2);
+        cell->data.collectable.givenItem = (byte)InventoryItemPrototypeId.PowerCell;
+        cell->data.collectable.amount = 1;
+        Directory.CreateDirectory(server.profile);
+        File.WriteAllBytes(Path.Join(server.profile, "save.bin"), world.save());
+        Directory.CreateDirectory(client.profile);
+        File.WriteAllText(Path.Join(client.profile, "settings.json"), "{\"serverAddress\": \"127.0.0.1\"}");
+
+        server.start();
+        server.frames(1, "U");
+        server.frames(1, "H");
+        server.frames(600);
+        server.frames(1, "Y");
+        client.start();
+        client.frames(120);
+        client.frames(1, "J");
+        client.frames(150);
+        client.frames(1, "Mouse0");
+        client.frames(150);
+        client.frames(1, "Y");
+        client.frames(1, "L");
+
+        var (clientCode, clientLog) = client.finish();
+        var (serverCode, serverLog) = server.finish();
+        Assert.Equal(0, clientCode);
+        Assert.Equal(0, serverCode);
+        Assert.Contains("Server is running...", serverLog);
+        Assert.Contains("Add input action CollectCollectable", serverLog);
+        Assert.Contains("127.0.0.1", File.ReadAllText(Path.Join(client.profile, "settings.json")));
+
+        var joined = new World();
+        joined.load(File.ReadAllBytes(Path.Join(client.profile, "save.bin")));
+        Assert.Equal(1, joined.data.inventory.getCount(InventoryItemPrototypeId.PowerCell));
+        Assert.True(joined.data.currentTick > 200);
+        var hosted = new World();
+        hosted.load(File.ReadAllBytes(Path.Join(server.profile, "save.bin")));
+        Assert.Equal(1, hosted.data.inventory.getCount(InventoryItemPrototypeId.PowerCell));
+        Assert.False(hosted.props.slabs.get(0)->slabHeader.allocated);
+    }
+}
