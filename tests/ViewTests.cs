@@ -142,4 +142,42 @@ public unsafe class ViewTests
         Scene.frames(1);
         Assert.Equal(new Vector3(9, 0, 1), Object.FindObjectOfType<OtherPlayerBehaviour>().transform.position);
     }
+
+    [Fact]
+    public void aSocketTakesAPowerCellAndTheResearchNodesIndicatorFollows()
+    {
+        Scene.start(world =>
+        {
+            world.data.inventory.setCount(InventoryItemPrototypeId.PowerCell, 1);
+            add(world, PropPrototypeId.ResearchNodeUnlockLights, 0, 0.8f, 3)->eulerRotation = new Vec3f(0, 180, 0);
+        });
+        Scene.frames(12);
+        var light = Object.FindObjectOfType<ResearchNodeUnlockLightsBehaviour>().activeIndicator.GetComponent<SpriteRenderer>();
+        Assert.False(light.enabled);
+        Assert.Equal("(LMB) Insert Power Cell", Scene.label("finger-mode-left-click"));
+
+        Scene.frames(1, "Mouse0");
+        Scene.frames(13);
+        Assert.True(Scene.world.data.researchData.getUnlocked(ResearchId.Lights));
+        Assert.Equal(0, Scene.count(InventoryItemPrototypeId.PowerCell));
+        Assert.True(light.enabled);
+    }
+
+    [Fact]
+    public void aDoorOpensWhileItsNodeIsSatisfiedAndClosesAgain()
+    {
+        PropHandle door = default;
+        Scene.start(world => door = add(world, PropPrototypeId.DoorSingle, 0, 0, 6)->getHandleToSelf());
+        var leaf = Object.FindObjectOfType<DoorSingleBehaviour>().doorAnimIndicator.transform;
+        Assert.Equal(0, leaf.localEulerAngles.y, 0.01);
+
+        Prop* spark = add(Scene.world, PropPrototypeId.SourceSpark, 3, 0, 6);
+        pipe(Scene.world, spark, Scene.world.get(door));
+        Scene.frames(2);
+        Assert.Equal(90, leaf.localEulerAngles.y, 0.01);
+
+        NodeLogic.disconnect(Scene.world, Scene.world.get(spark->getNode(0))->getConnectionPoint(0));
+        Scene.frames(2);
+        Assert.Equal(0, leaf.localEulerAngles.y, 0.01);
+    }
 }
