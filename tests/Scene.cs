@@ -10,7 +10,8 @@ public static unsafe class Scene
     public static World world => SystemHolder.instance.world;
     public static FirstPersonController player => SystemHolder.instance.playerObject;
 
-    public static void start(Action<World> level, Vector3 playerPosition = default, Vector3 cameraRotation = default)
+    // level null: no save is loaded, and the world holds what the scenery placed in the scene
+    public static void start(Action<World> level, Vector3 playerPosition = default, Vector3 cameraRotation = default, Action scenery = null)
     {
         foreach (var transform in UnityEngine.Object.FindObjectsOfType<Transform>())
             if (transform.parent == null)
@@ -19,8 +20,11 @@ public static unsafe class Scene
         var home = Directory.CreateTempSubdirectory("pipegame-").FullName;
         Directory.CreateDirectory(Path.Join(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
+        scenery?.Invoke();
         Host.buildScene();
         Host.frame("");
+        if (level == null)
+            return;
 
         var saved = new World();
         level(saved);

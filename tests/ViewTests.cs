@@ -48,11 +48,10 @@ public unsafe class ViewTests
     }
 
     [Fact]
-    public void theDisintegratorTakesJunkOnceItsResearchIsUnlocked()
+    public void theDisintegratorTakesJunkOnlyWithTheItemItNeeds()
     {
         Scene.start(world =>
         {
-            world.data.inventory.setCount(InventoryItemPrototypeId.PowerCell, 1);
             Prop* research = add(world, PropPrototypeId.ResearchNodeUnlockDisintegratorTool, -10, 0, -10);
             research->setUpgraded(0, true);
             Prop* cauldron = add(world, PropPrototypeId.Cauldron, -12, 0, -10);
@@ -70,8 +69,14 @@ public unsafe class ViewTests
         Scene.frames(1, "Alpha2");
         Scene.frames(1);
         Assert.True(Scene.world.data.researchData.getUnlocked(ResearchId.DisintegrationTool));
-        Assert.Equal("Disintegrator mode", Scene.label("disintegrator-mode-label"));
+        Assert.Equal("Need item", Scene.label("disintegrator-mode-left-click"));
+        Scene.frames(1, "Mouse0");
+        Scene.frames(2);
+        Assert.NotNull(Object.FindObjectOfType<JunkObjectBehavior>());
 
+        Scene.world.data.inventory.setCount(InventoryItemPrototypeId.PowerCell, 1);
+        Scene.frames(1);
+        Assert.Equal("(LMB) Disintegrate", Scene.label("disintegrator-mode-left-click"));
         Scene.frames(1, "Mouse0");
         Scene.frames(2);
         Assert.Equal(1, Scene.count(InventoryItemPrototypeId.Component));
@@ -179,5 +184,27 @@ public unsafe class ViewTests
         NodeLogic.disconnect(Scene.world, Scene.world.get(spark->getNode(0))->getConnectionPoint(0));
         Scene.frames(2);
         Assert.Equal(0, leaf.localEulerAngles.y, 0.01);
+    }
+
+    [Fact]
+    public void aPropPlacedInTheSceneMovesIntoTheWorldWithItsSettings()
+    {
+        Scene.start(null, scenery: () =>
+        {
+            var rack = Object.Instantiate(Resources.Load<ToolRackBehavior>("PropPrefabs/ToolRack"));
+            rack.transform.position = new Vector3(0, 0, 4);
+            rack.maxAmount = 2;
+            rack.refreshTicks = 5;
+            rack.amountPerPull = 3;
+        });
+        Prop* moved = Scene.world.props.slabs.get(0);
+        Assert.Equal(PropPrototypeId.ToolRack, moved->prototypeId);
+        Assert.True(moved->position == new Vec3f(0, 0, 4));
+        Assert.Single(Object.FindObjectsOfType<ToolRackBehavior>());
+
+        Scene.frames(12);
+        SystemHolder.instance.inputActionManager.add(new CollectItemsData { prop = new PropNetworkIdentifier(moved) });
+        Scene.frames(1);
+        Assert.Equal(3, Scene.count(InventoryItemPrototypeId.Component));
     }
 }
