@@ -169,17 +169,21 @@ public unsafe class ViewTests
     }
 
     [Fact]
-    public void aDoorOpensWhileItsNodeIsSatisfiedAndClosesAgain()
+    public void aDoorAndItsNodeIndicatorFollowTheNode()
     {
         PropHandle door = default;
         Scene.start(world => door = add(world, PropPrototypeId.DoorSingle, 0, 0, 6)->getHandleToSelf());
-        var leaf = Object.FindObjectOfType<DoorSingleBehaviour>().doorAnimIndicator.transform;
+        var shown = Object.FindObjectOfType<DoorSingleBehaviour>();
+        var leaf = shown.doorAnimIndicator.transform;
+        var nodeLight = shown.nodeBodies[0].activeIndicator.GetComponent<SpriteRenderer>();
         Assert.Equal(0, leaf.localEulerAngles.y, 0.01);
+        Assert.False(nodeLight.enabled);
 
         Prop* spark = add(Scene.world, PropPrototypeId.SourceSpark, 3, 0, 6);
         pipe(Scene.world, spark, Scene.world.get(door));
         Scene.frames(2);
         Assert.Equal(90, leaf.localEulerAngles.y, 0.01);
+        Assert.True(nodeLight.enabled);
 
         NodeLogic.disconnect(Scene.world, Scene.world.get(spark->getNode(0))->getConnectionPoint(0));
         Scene.frames(2);
