@@ -1,10 +1,7 @@
 using System.Runtime.InteropServices;
 
-// For "network": InputAction is unmanaged, `type` (1 byte, None = 0) at offset 0, the data of that type from offset 1,
-// Pack = 1. Note: setActions should also stop at 15 actions (Server reads 15 slots at most; 22 small
-// ones fit in 156 bytes).
-// For "view-platform": a platform action = a data struct with apply(World) + an InputActionType member + a
-// [FieldOffset(1)] field here + an add() overload and a case in InputActionManager.
+// A player's action as it travels (unmanaged, in ClientToServerPacket): its type at offset 0 (None = 0: no action),
+// the data of that type from offset 1.
 public enum InputActionType : byte
 {
     None = 0,
