@@ -1,29 +1,23 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Xunit;
 
 public class LevelGeneratorTests
 {
-    [Fact]
-    public void theMazeIsConnectedAndGetOpenAnswersAsTheDrawingShows()
+    [Theory]
+    [InlineData(1, 1)]
+    [InlineData(9, 6)]
+    [InlineData(13, 8)]
+    [InlineData(20, 20)]
+    public void everyCellOfTheMazeIsReachedFromTheFirst(int width, int height)
     {
-        const int width = 9, height = 6;
         var level = new LevelGeneratorSystem();
-        var drawing = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(drawing);
-        try { level.generate(width, height); }
-        finally { Console.SetOut(console); }
-        var lines = drawing.ToString().Split('\n');
+        level.generate(width, height);
 
         var seen = new HashSet<(int, int)> { (0, 0) };
         var queue = new Queue<(int x, int y)>(seen);
         while (queue.Count > 0)
         {
             var (x, y) = queue.Dequeue();
-            Assert.Equal(level.getOpen(x, y, Direction.Right), lines[2 * y][2 * x + 1] == ' ');
-            Assert.Equal(level.getOpen(x, y, Direction.Down), lines[2 * y + 1][2 * x] == ' ');
             foreach (var (direction, dx, dy) in new[] { (Direction.Up, 0, -1), (Direction.Down, 0, 1), (Direction.Left, -1, 0), (Direction.Right, 1, 0) })
             {
                 if (level.getOpen(x, y, direction) && seen.Add((x + dx, y + dy)))

@@ -11,11 +11,11 @@ public class LevelGeneratorSystem {
       this.map.zeroMemory();
 
       System.Random rng = new System.Random(12345);
-      Direction[] directions = new Direction[] { Direction.Up, Direction.Down, Direction.Left, Direction.Right };
 
       Action<int, int> run = null;
       run = (x, y) => {
          this.map.get(x, y)->visited = true;
+         Direction[] directions = new Direction[] { Direction.Up, Direction.Down, Direction.Left, Direction.Right };
          SUtil.shuffle(directions, rng);
 
          foreach (var direction in directions) {
@@ -43,6 +43,7 @@ public class LevelGeneratorSystem {
          }
       };
       run(0, 0);
+      this.draw();
 
       // count walls
       int count = 0;
@@ -72,7 +73,6 @@ public class LevelGeneratorSystem {
          }
          i++;
       }
-      this.draw();
    }
 
    private unsafe void setOpen(int x, int y, Direction direction, bool value) {
