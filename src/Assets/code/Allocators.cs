@@ -118,7 +118,7 @@ public unsafe abstract class SlabAllocator<T> where T : unmanaged
         if (indexToAllocate == -1)
         {
             var initialSize = slabs.size;
-            slabs.realloc(Math.Max(1, initialSize * 2));
+            slabs.realloc(Math.Max(1, initialSize * 2), true);
             indexToAllocate = initialSize;
         }
 
