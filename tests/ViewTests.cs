@@ -27,6 +27,19 @@ public unsafe class ViewTests
     }
 
     [Fact]
+    public void aReusedCollectableNamesItsOwnItem()
+    {
+        Scene.start(world => collectable(world, InventoryItemPrototypeId.DisintegratorCharge), cameraRotation: lookDown);
+        Scene.frames(1, "Mouse0");
+        Scene.frames(2);
+        collectable(Scene.world, InventoryItemPrototypeId.Pipe);
+        Scene.frames(2);
+        Assert.Equal("(LMB) Collect Pipe", Scene.label("finger-mode-left-click"));
+    }
+
+    static void collectable(World world, InventoryItemPrototypeId item) => add(world, PropPrototypeId.CollectableGeneric, 0, 0, 2.5f)->data.collectable.givenItem = (byte)item;
+
+    [Fact]
     public void aTeleportPadMovesThePlayerOnlyWhileItsNodeIsSatisfied()
     {
         PropHandle home = default;

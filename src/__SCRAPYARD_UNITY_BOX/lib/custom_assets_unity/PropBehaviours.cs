@@ -37,6 +37,16 @@ public class CollectableGenericItemBehavior : CollectableItemBehavior
     public CollectableGenericItemBehavior()
         : base(PropPrototypeId.CollectableGeneric) { }
 
+    public override void resetVisualisation()
+    {
+        base.resetVisualisation();
+        visSet = false;
+        for (int childIndex = 0; childIndex < transform.childCount; childIndex++)
+        {
+            transform.GetChild(childIndex).gameObject.SetActive(childIndex == 0);
+        }
+    }
+
     public override unsafe void Update()
     {
         base.Update();
@@ -888,6 +898,12 @@ public class TeleportPadBehavior : PropBehaviour, IInteractable
 
     public TeleportPadBehavior()
         : base(PropPrototypeId.TeleportPad) { }
+
+    public override void resetVisualisation()
+    {
+        base.resetVisualisation();
+        matSet = false;
+    }
 
     public string GetVerb()
     {
