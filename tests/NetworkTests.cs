@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using Xunit;
 using static Worlds;
 
@@ -48,5 +49,48 @@ public unsafe class NetworkTests
         hosted.load(File.ReadAllBytes(Path.Join(server.profile, "save.bin")));
         Assert.Equal(1, hosted.data.inventory.getCount(InventoryItemPrototypeId.PowerCell));
         Assert.False(hosted.props.slabs.get(0)->slabHeader.allocated);
+    }
+
+    // a client's frame with this many new actions, then the server's next frame: the actions the server takes
+    static int relay(Client client, Server server, int actions)
+    {
+        var mine = new InputActionManager();
+        for (int i = 0; i < actions; i++)
+            mine.add(new CollectCollectableData());
+        client.update(new World(), mine);
+        Thread.Sleep(200);
+        var taken = new InputActionManager();
+        server.update(new World(), taken);
+        return taken.inputActions.Count;
+    }
+
+    [Fact]
+    public void aClientThatJoinsAgainHasItsNextActionApplied()
+    {
+        Scene.start(null);
+        using var server = new Server();
+        using (var left = new Client("127.0.0.1"))
+        {
+            relay(left, server, 0);
+            Assert.Equal(2, relay(left, server, 2));
+        }
+        using var again = new Client("127.0.0.1");
+        relay(again, server, 0);
+        Assert.Equal(1, relay(again, server, 1));
+    }
+
+    [Fact]
+    public void aServerHostedAgainAppliesNoneOfTheClientsEarlierActions()
+    {
+        Scene.start(null);
+        using var client = new Client("127.0.0.1");
+        using (var first = new Server())
+        {
+            relay(client, first, 0);
+            Assert.Equal(2, relay(client, first, 2));
+        }
+        using var second = new Server();
+        Assert.Equal(0, relay(client, second, 0));
+        Assert.Equal(1, relay(client, second, 1));
     }
 }

@@ -104,9 +104,11 @@ public unsafe partial class Server
 
         lock (clients)
         {
-            if (!clients.TryGetValue(packet.playerData.id, out var client))
+            // a player new to this server, or back with a new Client (its own socket and count): its actions count
+            // from this packet on, as those it sent before went to the server that was there then
+            if (!clients.TryGetValue(packet.playerData.id, out var client) || !endPoint.Equals(client.endPoint))
             {
-                client = new ClientData();
+                client = new ClientData { processedInputActionCount = packet.actionsSentCount };
                 clients[packet.playerData.id] = client;
             }
 
