@@ -70,6 +70,8 @@ public unsafe class Client : NetworkManager
     private void networkThreadLoop()
     {
         socket.Client.ReceiveTimeout = 100;
+        // room for all pieces of a big world dump, which the server sends back to back
+        socket.Client.ReceiveBufferSize = 4 * 1024 * 1024;
         var dumpId = -1;
         byte[][] pieces = null;
         var piecesReceived = 0;
