@@ -1,10 +1,11 @@
 // The host: plays Unity's part for PipeGame on the UnityEngine stand-in (stubs/UnityEngine).
 // It builds the smallest scene initGame needs, then runs one frame for each line of standard input,
 // paced at 60 frames a second; a line names the keys held for that frame (e.g. "Y", "Mouse0 Alpha2",
-// "ScrollUp"). The end of input quits, as Unity does.
+// "ScrollUp") and the mouse's movement in it (e.g. "MouseX=12 MouseY=-4"). The end of input quits, as Unity does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -65,14 +66,18 @@ public static class Host
     {
         var keys = new List<KeyCode>();
         var scroll = 0f;
+        var mouse = Vector2.zero;
         foreach (var name in line.Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries))
         {
             if (name == "ScrollUp") scroll += 1;
             else if (name == "ScrollDown") scroll -= 1;
+            else if (name.StartsWith("MouseX=")) mouse.x += float.Parse(name[7..], CultureInfo.InvariantCulture);
+            else if (name.StartsWith("MouseY=")) mouse.y += float.Parse(name[7..], CultureInfo.InvariantCulture);
             else keys.Add(Enum.Parse<KeyCode>(name, true));
         }
         Input.SetHeld(keys);
         Input.mouseScrollDelta = new Vector2(0, scroll);
+        Input.mouseMovement = mouse;
         PlayerLoop.Frame(frameTime);
     }
 

@@ -53,6 +53,8 @@ namespace UnityEngine
 	{
 		static HashSet<KeyCode> held = new(), down = new();
 		public static Vector2 mouseScrollDelta;
+		// Host: the mouse's movement this frame, given as the axes "Mouse X" (right is positive) and "Mouse Y" (up is positive)
+		public static Vector2 mouseMovement;
 
 		// Host: the keys held from now on. A key not held before counts as pressed down this frame.
 		public static void SetHeld(IEnumerable<KeyCode> keys)
@@ -65,12 +67,14 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			down.Clear();
-			mouseScrollDelta = default;
+			mouseScrollDelta = mouseMovement = default;
 		}
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+		public static float GetAxis(string axisName) => axisName == "Mouse X" ? mouseMovement.x : axisName == "Mouse Y" ? mouseMovement.y
+			: throw new ArgumentException("Input Axis " + axisName + " is not setup.");
 	}
 
 	public enum KeyCode
