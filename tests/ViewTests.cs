@@ -27,6 +27,22 @@ public unsafe class ViewTests
     }
 
     [Fact]
+    public void thePlayerTurnsToACellBesideHimWalksUpToItAndCollectsIt()
+    {
+        Scene.start(world =>
+        {
+            Prop* cell = add(world, PropPrototypeId.CollectablePowerCell, 6, 0, 0);
+            cell->data.collectable.givenItem = (byte)InventoryItemPrototypeId.PowerCell;
+            cell->data.collectable.amount = 1;
+        });
+        Scene.frames(1, "MouseX=45 MouseY=-18");
+        Scene.frames(60, "W");
+        Scene.frames(1, "Mouse0");
+        Scene.frames(2);
+        Assert.Equal(1, Scene.count(InventoryItemPrototypeId.PowerCell));
+    }
+
+    [Fact]
     public void aTeleportPadMovesThePlayerOnlyWhileItsNodeIsSatisfied()
     {
         PropHandle home = default;
