@@ -11,9 +11,7 @@ public unsafe class NetworkTests
         using var server = new HostProcess();
         using var client = new HostProcess();
         var world = empty();
-        Prop* cell = add(world, PropPrototypeId.CollectablePowerCell, 0, 1.45f, 2);
-        cell->data.collectable.givenItem = (byte)InventoryItemPrototypeId.PowerCell;
-        cell->data.collectable.amount = 1;
+        collectable(world, PropPrototypeId.CollectablePowerCell, InventoryItemPrototypeId.PowerCell, 0, 1.45f, 2);
         Directory.CreateDirectory(server.profile);
         File.WriteAllBytes(Path.Join(server.profile, "save.bin"), world.save());
         Directory.CreateDirectory(client.profile);

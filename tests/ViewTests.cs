@@ -10,12 +10,7 @@ public unsafe class ViewTests
     [Fact]
     public void fingerModeCollectsWhatTheCameraLooksAt()
     {
-        Scene.start(world =>
-        {
-            Prop* cell = add(world, PropPrototypeId.CollectablePowerCell, 0, 1.45f, 2);
-            cell->data.collectable.givenItem = (byte)InventoryItemPrototypeId.PowerCell;
-            cell->data.collectable.amount = 1;
-        });
+        Scene.start(world => collectable(world, PropPrototypeId.CollectablePowerCell, InventoryItemPrototypeId.PowerCell, 0, 1.45f, 2));
         var shown = Object.FindObjectOfType<CollectablePowerCellBehavior>();
         Assert.Equal("(LMB) Collect Power Cell", Scene.label("finger-mode-left-click"));
         Assert.True(shown.GetComponent<Highlightable>().highlighted);
@@ -29,25 +24,18 @@ public unsafe class ViewTests
     [Fact]
     public void aReusedCollectableNamesItsOwnItem()
     {
-        Scene.start(world => collectable(world, InventoryItemPrototypeId.DisintegratorCharge), cameraRotation: lookDown);
+        Scene.start(world => collectable(world, PropPrototypeId.CollectableGeneric, InventoryItemPrototypeId.DisintegratorCharge, 0, 0, 2.5f), cameraRotation: lookDown);
         Scene.frames(1, "Mouse0");
         Scene.frames(2);
-        collectable(Scene.world, InventoryItemPrototypeId.Pipe);
+        collectable(Scene.world, PropPrototypeId.CollectableGeneric, InventoryItemPrototypeId.Pipe, 0, 0, 2.5f);
         Scene.frames(2);
         Assert.Equal("(LMB) Collect Pipe", Scene.label("finger-mode-left-click"));
     }
 
-    static void collectable(World world, InventoryItemPrototypeId item) => add(world, PropPrototypeId.CollectableGeneric, 0, 0, 2.5f)->data.collectable.givenItem = (byte)item;
-
     [Fact]
     public void thePlayerTurnsToACellBesideHimWalksUpToItAndCollectsIt()
     {
-        Scene.start(world =>
-        {
-            Prop* cell = add(world, PropPrototypeId.CollectablePowerCell, 6, 0, 0);
-            cell->data.collectable.givenItem = (byte)InventoryItemPrototypeId.PowerCell;
-            cell->data.collectable.amount = 1;
-        });
+        Scene.start(world => collectable(world, PropPrototypeId.CollectablePowerCell, InventoryItemPrototypeId.PowerCell, 6, 0, 0));
         Scene.frames(1, "MouseX=45 MouseY=-18");
         Scene.frames(60, "W");
         Scene.frames(1, "Mouse0");

@@ -18,6 +18,15 @@ public static unsafe class Worlds
         return prop;
     }
 
+    // a collectable that gives one of an item
+    public static Prop* collectable(World world, PropPrototypeId id, InventoryItemPrototypeId item, float x, float y, float z)
+    {
+        Prop* prop = add(world, id, x, y, z);
+        prop->data.collectable.givenItem = (byte)item;
+        prop->data.collectable.amount = 1;
+        return prop;
+    }
+
     // pipes the first matching output of `from` into the first free input of `to` that takes its fluid
     public static void pipe(World world, Prop* from, Prop* to)
     {
