@@ -169,9 +169,9 @@ public static class Utils {
 	public static GameObject instantiateWithAllMonoBehavioursDisabled(GameObject prefab, Transform parent = null) {
 		GameObject root = new GameObject();
 		root.SetActive(false);
-		var instance = Object.Instantiate(prefab);
+		var instance = Object.Instantiate(prefab, root.transform);
 
-		var monos = instance.GetComponentsInChildren<MonoBehaviour>();
+		var monos = instance.GetComponentsInChildren<MonoBehaviour>(true);
 		foreach(var mono in monos)
 			mono.enabled = false;
 			

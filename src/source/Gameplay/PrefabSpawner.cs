@@ -7,7 +7,7 @@ public class PrefabSpawner : MonoBehaviour
 
     public void Generate()
     {
-        for (var i = transform.childCount - 1; i > 0; i--)
+        for (var i = transform.childCount - 1; i >= 0; i--)
         {
             Destroy(transform.GetChild(i).gameObject);
         }

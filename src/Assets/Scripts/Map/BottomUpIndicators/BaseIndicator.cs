@@ -43,19 +43,19 @@ public class BaseIndicator : MonoBehaviour
 
     protected virtual void SetStateOn(bool skip = false)
     {
-        SetChildrenState(true);
+        SetChildrenState(true, skip);
     }
 
     protected virtual void SetStateOff(bool skip = false)
     {
-        SetChildrenState(false);
+        SetChildrenState(false, skip);
     }
 
-    protected void SetChildrenState(bool on)
+    protected void SetChildrenState(bool on, bool skip = false)
     {
         foreach (BaseIndicator child in childIndicators)
         {
-            child.SetState(on, false);
+            child.SetState(on, skip);
         }
     }
 }

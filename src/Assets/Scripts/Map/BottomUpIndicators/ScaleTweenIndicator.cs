@@ -14,7 +14,7 @@ public class ScaleTweenIndicator : BaseSequenceIndicator
     {
         base.Awake();
 
-        _startLocalScale = transform.localScale;
+        _startLocalScale = controlledTransform.localScale;
     }
 
     private void StartScaleToTarget()

@@ -7,7 +7,7 @@ public class BaseStep : MonoBehaviour
     public int maxState = 1;
     public bool startsFull = false;
 
-    private void Awake()
+    protected virtual void Awake()
     {
         if (startsFull)
         {

@@ -4,9 +4,10 @@ public class MaterialChangeStepIndicator : BaseStep
 {
     public Material[] materials;
     public MeshRenderer target;
-    public void Awake()
+    protected override void Awake()
     {
         maxState = materials.Length - 1;
+        base.Awake();
     }
 
     protected override void UpdateSetStates()

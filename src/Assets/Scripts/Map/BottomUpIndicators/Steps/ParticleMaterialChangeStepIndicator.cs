@@ -5,9 +5,10 @@ public class ParticleMaterialChangeStepIndicator : BaseStep
     public Material[] materials;
     public ParticleSystem target;
     
-    public void Awake()
+    protected override void Awake()
     {
         maxState = materials.Length - 1;
+        base.Awake();
     }
 
     protected override void UpdateSetStates()
