@@ -152,6 +152,15 @@ public unsafe class ViewTests
     }
 
     [Fact]
+    public void aPropStoredTurnedANegativeAngleStaysShownWithoutBeingSpawnedAgain()
+    {
+        Scene.start(world => add(world, PropPrototypeId.SourceSpark, 0, 0, 5)->eulerRotation = new Vec3f(0, -90, 0));
+        var shown = Object.FindObjectOfType<SourceSparkBehaviour>().gameObject.AddComponent<EnableCount>();
+        Scene.frames(3);
+        Assert.Equal(1, shown.enables);
+    }
+
+    [Fact]
     public void anotherPlayerIsShownWhereHeStandsAndFollowsHim()
     {
         var other = new NetUid(System.Guid.NewGuid());
@@ -163,6 +172,13 @@ public unsafe class ViewTests
         Scene.world.data.players.set(1, moved);
         Scene.frames(1);
         Assert.Equal(new Vector3(9, 0, 1), Object.FindObjectOfType<OtherPlayerBehaviour>().transform.position);
+
+        Scene.world.data.players.set(1, new PlayerData { id = new NetUid(System.Guid.NewGuid()), position = new Vec3f(2, 0, 2) });
+        Scene.frames(1);
+        Assert.Equal(new Vector3(2, 0, 2), Assert.Single(Object.FindObjectsOfType<OtherPlayerBehaviour>()).transform.position);
+        Scene.world.data.players.set(1, new PlayerData());
+        Scene.frames(1);
+        Assert.Null(Object.FindObjectOfType<OtherPlayerBehaviour>());
     }
 
     [Fact]

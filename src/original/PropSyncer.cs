@@ -91,7 +91,7 @@ public class PropSyncer
             return false;
         }
 
-        if (prop->eulerRotation != liveObject.transform.eulerAngles)
+        if (Quaternion.Euler(prop->eulerRotation) != liveObject.transform.rotation)
         {
             return false;
         }

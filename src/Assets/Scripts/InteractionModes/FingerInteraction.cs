@@ -43,6 +43,10 @@ public class FingerInteraction : InteractionMode
             {
                 ChangeLeftClickPrompt($"(LMB) {iInteractable.GetVerb()}");
             }
+            else
+            {
+                ChangeLeftClickPrompt(""); // clear prompt
+            }
         }
         else
         {

@@ -71,5 +71,14 @@ public class OtherPlayerSyncer
             headRotation.eulerAngles = playerData.rotation;
             playerGameObject.head.transform.rotation = headRotation;
         }
+
+        // a player who left, or whose slot another player took, leaves no avatar behind
+        livePlayers.RemoveAll(one =>
+        {
+            for (var playerIndex = 0; playerIndex < 32; playerIndex++)
+                if (world.data.players.get(playerIndex).id.Equals(one.playerId)) return false;
+            GameObject.Destroy(one.playerGameObject.gameObject);
+            return true;
+        });
     }
 }

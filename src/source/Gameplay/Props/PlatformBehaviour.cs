@@ -27,6 +27,7 @@ public unsafe class PlatformBehaviour : PropBehaviour
         updateVisuals();
 
         var self = tryGetPlatform(propHandle);
+        if (self == null) return;
 
         var prevPlatform = SystemHolder.instance.syncer.propSyncer.tryGet(self->data.platform.next) as PlatformBehaviour;
         var nextPlatform = SystemHolder.instance.syncer.propSyncer.tryGet(self->data.platform.previous) as PlatformBehaviour;
