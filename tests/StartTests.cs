@@ -39,7 +39,8 @@ public class StartTests
     {
         using var game = new HostProcess();
         game.start();
-        game.frames(30);
+        game.frames(1, "U"); // no save yet: nothing to load
+        game.frames(29);
         game.frames(1, "Y");
         var (code, output) = game.finish();
         Assert.Equal(0, code);

@@ -182,7 +182,7 @@ public class SystemHolder : MonoBehaviour
             File.WriteAllBytes(saveFilePath, world.save());
         }
 
-        if (InputFixed.GetKeyDown(KeyCode.U))
+        if (InputFixed.GetKeyDown(KeyCode.U) && File.Exists(saveFilePath))
         {
             Debug.Log("Loading save file");
             byte[] data = File.ReadAllBytes(saveFilePath);
