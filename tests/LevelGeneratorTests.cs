@@ -8,6 +8,7 @@ public class LevelGeneratorTests
     [InlineData(9, 6)]
     [InlineData(13, 8)]
     [InlineData(20, 20)]
+    [InlineData(500, 500)]
     public void everyCellOfTheMazeIsReachedFromTheFirst(int width, int height)
     {
         var level = new LevelGeneratorSystem();

@@ -42,7 +42,10 @@ public class LevelGeneratorSystem {
             }
          }
       };
-      run(0, 0);
+      // the walk recurses as deep as the map has cells: its thread's stack holds them
+      var walk = new System.Threading.Thread(() => run(0, 0), Math.Max(1 << 20, width * height * 256));
+      walk.Start();
+      walk.Join();
       this.draw();
 
       // count walls
