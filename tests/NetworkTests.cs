@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using static Worlds;
@@ -60,6 +63,51 @@ public unsafe class NetworkTests
         var taken = new InputActionManager();
         server.update(new World(), taken);
         return taken.inputActions.Count;
+    }
+
+    static byte[] dumpPiece(int id, int piece, int pieceCount, ReadOnlySpan<byte> data)
+    {
+        var message = new byte[Server.dumpPieceHeaderBytes + data.Length];
+        message[0] = Server.dumpPieceMessage;
+        BitConverter.TryWriteBytes(new Span<byte>(message, 1, 4), id);
+        BitConverter.TryWriteBytes(new Span<byte>(message, 5, 4), piece);
+        BitConverter.TryWriteBytes(new Span<byte>(message, 9, 4), pieceCount);
+        data.CopyTo(new Span<byte>(message, Server.dumpPieceHeaderBytes, data.Length));
+        return message;
+    }
+
+    // a world at this tick, sent as a dump in two pieces
+    static void sendWorld(UdpClient from, IPEndPoint to, int id, ulong tick)
+    {
+        var world = new World();
+        world.data.currentTick = tick;
+        var dump = world.save();
+        from.Send(dumpPiece(id, 0, 2, dump.AsSpan(0, dump.Length / 2)), to);
+        from.Send(dumpPiece(id, 1, 2, dump.AsSpan(dump.Length / 2)), to);
+    }
+
+    [Fact]
+    public void aClientLoadsOnlyWellFormedDumpsFromItsServer()
+    {
+        Scene.start(null);
+        using var server = new UdpClient(Server.port);
+        using var stranger = new UdpClient(0);
+        using var client = new Client("127.0.0.1");
+        var world = new World();
+        client.update(world, new InputActionManager());
+        var clientEndPoint = new IPEndPoint(IPAddress.Any, 0);
+        server.Receive(ref clientEndPoint);
+
+        sendWorld(stranger, clientEndPoint, 1, 7);
+        server.Send(dumpPiece(2, 3, 1, default), clientEndPoint);
+        Thread.Sleep(200);
+        client.update(world, new InputActionManager());
+        Assert.Equal(0ul, world.data.currentTick);
+
+        sendWorld(server, clientEndPoint, 3, 42);
+        Thread.Sleep(200);
+        client.update(world, new InputActionManager());
+        Assert.Equal(42ul, world.data.currentTick);
     }
 
     [Fact]

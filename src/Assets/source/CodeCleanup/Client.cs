@@ -79,12 +79,12 @@ public unsafe class Client : NetworkManager
         while (running)
         {
             byte[] data;
+            var endPoint = new IPEndPoint(IPAddress.Any, 0);
             try
             {
-                var endPoint = new IPEndPoint(IPAddress.Any, 0);
                 data = socket.Receive(ref endPoint);
             }
-            catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.ConnectionReset)
             {
                 continue;
             }
@@ -93,7 +93,7 @@ public unsafe class Client : NetworkManager
                 break;
             }
 
-            if (data.Length == 0)
+            if (data.Length == 0 || !endPoint.Equals(serverEndPoint))
             {
                 continue;
             }
@@ -111,7 +111,8 @@ public unsafe class Client : NetworkManager
                 var id = BitConverter.ToInt32(data, 1);
                 var piece = BitConverter.ToInt32(data, 5);
                 var pieceCount = BitConverter.ToInt32(data, 9);
-                if (id != dumpId)
+                if (piece < 0 || piece >= pieceCount) continue;
+                if (id != dumpId || pieces?.Length != pieceCount)
                 {
                     dumpId = id;
                     pieces = new byte[pieceCount][];

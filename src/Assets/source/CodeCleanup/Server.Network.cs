@@ -37,7 +37,7 @@ public unsafe partial class Server
             {
                 receive();
             }
-            catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut)
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.ConnectionReset)
             {
             }
             catch (Exception) when (!running)
