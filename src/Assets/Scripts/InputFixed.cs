@@ -9,7 +9,7 @@ public static class InputFixed
     
     static InputFixed()
     {
-        maxValue = System.Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>().Select(x => (int) x).Max();
+        maxValue = System.Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>().Select(x => (int) x).Max() + 1;
         previous = new bool[maxValue];
         current = new bool[maxValue];
     }

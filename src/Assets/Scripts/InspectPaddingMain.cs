@@ -46,7 +46,7 @@ public static class InspectPaddingMain
                     int offset = (int)Marshal.OffsetOf(type, fields[i].Name),
                         last = (int)Marshal.OffsetOf(type, fields[i - 1].Name) + sizeOf(fields[i - 1].FieldType);
                     lines[i - 1].padding = offset - last;
-                    SUtil.ReleaseAssert(line.padding >= 0, ""); // this should always be true, just testing my assumptions
+                    SUtil.ReleaseAssert(lines[i - 1].padding >= 0, ""); // this should always be true, just testing my assumptions
                 }
  
                 lines.Add(line);

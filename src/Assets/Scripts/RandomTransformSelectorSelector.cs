@@ -14,13 +14,15 @@ public class RandomTransformSelectorSelector : MonoBehaviour {
 		allSelectors.Remove(origin);
 		foreach(var selector in allSelectors) {
 			if(selector.deckType == deckType)
-				decks.Add(new DrawableSelector() { selector = selector });
+				decks.Add(new DrawableSelector() { selector = selector, empty = selector.GetUndrawn() == 0 });
 		}
 	}
 
 	public Transform DrawRandomTransform() {
 
 		var validDecks = decks.Where(dd => !dd.empty).ToArray();
+		if(validDecks.Length == 0)
+			return null;
 		var idx = Random.Range(0, validDecks.Count());
 		var drawableSelector = validDecks[idx];
 		var selector = drawableSelector.selector;
@@ -35,10 +37,11 @@ public class RandomTransformSelectorSelector : MonoBehaviour {
 	}
 	public Transform DrawRandomTransformWithTimes(int maxTimes) {
 
-		var validDecks = decks.Where(dd => !dd.empty && !(dd.drawnTimes > maxTimes)).ToArray();
+		var validDecks = decks.Where(dd => !dd.empty && dd.drawnTimes < maxTimes).ToArray();
 
 		if(validDecks.Length == 0) {
 			Debug.Log("No Selectors to draw from!");
+			return null;
 		}
 
 		var idx = Random.Range(0, validDecks.Count());

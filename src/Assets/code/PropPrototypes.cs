@@ -356,7 +356,7 @@ public class PropPrototypes
 
             if (prototype.name == null)
             {
-                prototype.name = prototype.itemId.ToString();
+                prototype.name = (byte) prototype.itemId != 0 ? prototype.itemId.ToString() : prototype.id.ToString();
             }
 
             SUtil.DebugAssert(prototype.nodes.Count <= Prop.MAX_NODE_COUNT, $"{prototype.id} has too many nodes!");
