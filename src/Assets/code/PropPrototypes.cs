@@ -349,14 +349,14 @@ public class PropPrototypes
 
         public PropPrototype build()
         {
-            if ((byte) prototype.itemId != 0)
+            if (prototype.itemId != InventoryItemPrototypeId.None)
             {
                 InventoryItemPrototypes.instance[prototype.itemId].placedBuildingId = prototype.id;
             }
 
             if (prototype.name == null)
             {
-                prototype.name = (byte) prototype.itemId != 0 ? prototype.itemId.ToString() : prototype.id.ToString();
+                prototype.name = prototype.itemId != InventoryItemPrototypeId.None ? prototype.itemId.ToString() : prototype.id.ToString();
             }
 
             SUtil.DebugAssert(prototype.nodes.Count <= Prop.MAX_NODE_COUNT, $"{prototype.id} has too many nodes!");
