@@ -51,9 +51,9 @@ public class FluidPrototypes {
         int maxFluidEntries = Enum.GetValues(typeof(FluidPrototypeId)).Cast<FluidPrototypeId>().Select(x=>(int)(byte)x).Max() + 1;
         this.fluidPrototypes = new FluidPrototype[maxFluidEntries];
         
-        foreach (FluidPrototype bigTable in prototypesToLoad) {
-            SUtil.ReleaseAssert(this.fluidPrototypes[(byte)bigTable.id] == null, "");
-            this.fluidPrototypes[(byte)bigTable.id] = bigTable;
+        foreach (FluidPrototype fluidPrototype in prototypesToLoad) {
+            SUtil.ReleaseAssert(this.fluidPrototypes[(byte)fluidPrototype.id] == null, "");
+            this.fluidPrototypes[(byte)fluidPrototype.id] = fluidPrototype;
         }
         
         // check for missing table entries
