@@ -16,7 +16,7 @@ public struct SlabHeader
         {
             var index = _indexAndAllocated & 0x7fff_ffff;
             var allocatedBit = value ? 0x8000_0000 : 0;
-            _indexAndAllocated = index | (uint) allocatedBit;
+            _indexAndAllocated = index | allocatedBit;
         }
     }
 
