@@ -58,8 +58,7 @@ public class World
 		SUtil.ReleaseAssert(bytes.Length >= sizeof(WorldData));
 		fixed(byte* ptr = bytes)
 		{
-			var ptr3 = (WorldData*)(ptr + offset);
-			data = *ptr3;
+			data = *(WorldData*)(ptr + offset);
 			offset += sizeof(WorldData);
 		}
 		foreach(var part in parts())
