@@ -550,17 +550,17 @@ public static class Tests
     assert(ptr1->slabHeader.generation == 1);
 
     // Reuse the deallocated memory.
-    var textMessageMaybe0 = propAllocator.allocate();
+    var reusedHandle0 = propAllocator.allocate();
     // Just reuse the memory region as they are not in use anymore.
-    assert(propAllocator.get(textMessageMaybe0) == ptr0);
+    assert(propAllocator.get(reusedHandle0) == ptr0);
     assert(ptr0->slabHeader.allocated);
     assert(ptr0->slabHeader.index == 1);
     // The generation has to be updated. 2 since the slab (but not the prop noted by propHandle0) is now used twice.
     assert(ptr0->slabHeader.generation == 2);
 
-    var textMessageMaybe1 = propAllocator.allocate();
+    var reusedHandle1 = propAllocator.allocate();
     // Just reuse the memory region as they are not in use anymore.
-    assert(propAllocator.get(textMessageMaybe1) == ptr1);
+    assert(propAllocator.get(reusedHandle1) == ptr1);
     assert(ptr1->slabHeader.allocated);
     assert(ptr1->slabHeader.index == 2);
     assert(ptr1->slabHeader.generation == 2);
