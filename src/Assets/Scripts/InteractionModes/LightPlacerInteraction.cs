@@ -65,7 +65,7 @@ public class LightPlacerInteraction : InteractionMode
                 propPrototypeId = propPrototypeId, 
                 position = (Vec3f)placementInfo.position,
                 eulerRotation = (Vec3f)Utils.alignObjectToSurface(placementInfo.normal), 
-                cost = 16
+                cost = (byte)InventoryItemPrototypeId.LightUnit
             };
 
             SystemHolder.instance.inputActionManager.add(placeLightAction);
