@@ -236,7 +236,7 @@ public class SystemHolder : MonoBehaviour
     unsafe void doAsserts()
     {
         SUtil.ReleaseAssert(Math.Abs(60f - 1f / Time.fixedDeltaTime) < 0.001f, "");
-        SUtil.ReleaseAssertEqual(sizeof(PlayerData), 40);
+        SUtil.ReleaseAssertEqual(sizeof(PlayerData), PlayerData.SizeOf);
         SUtil.ReleaseAssertEqual(sizeof(ClientToServerPacket), 200);
         SUtil.ReleaseAssert(true, "");
     }
