@@ -112,8 +112,8 @@ public unsafe class PipeBody : PipeBase
 
     public override float CurrentPipeLength()
     {
-        var b = SystemHolder.instance.world.get(connection.a)->body();
-        var a = SystemHolder.instance.world.get(connection.b)->body();
-        return Vector3.Distance(b.transform.position, a.transform.position);
+        var a = SystemHolder.instance.world.get(connection.a)->body();
+        var b = SystemHolder.instance.world.get(connection.b)->body();
+        return Vector3.Distance(a.transform.position, b.transform.position);
     }
 }
