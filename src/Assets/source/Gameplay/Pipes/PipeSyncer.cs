@@ -41,9 +41,9 @@ public unsafe class PipeSyncer
 
         if (toRemove != null)
         {
-            foreach (var kvp in toRemove)
+            foreach (var connection in toRemove)
             {
-                liveObjects.Remove(kvp);
+                liveObjects.Remove(connection);
             }
         }
 
