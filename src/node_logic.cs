@@ -12,16 +12,16 @@ public static class NodeLogic
 			throw new Exception("empty node is not allowed");
 		}
 		NodeHandle nodeHandle = world.nodes.allocate();
-		Node* orNull = world.get(nodeHandle);
+		Node* node = world.get(nodeHandle);
 		for (int i = 0; i < connections.Count; i++)
 		{
 			ConnectionPointPrototype connectionPointPrototype = connections[i];
 			ConnectionPointHandle connectionPointHandle = world.connectionPoints.allocate();
-			ConnectionPoint* orNull2 = world.get(connectionPointHandle);
-			(*orNull2).PointPrototype = connectionPointPrototype;
-			(*orNull2).owner = nodeHandle;
-			(*orNull2).indexInOwner = i;
-			(*orNull).addConnectionPoint(connectionPointHandle);
+			ConnectionPoint* connectionPoint = world.get(connectionPointHandle);
+			(*connectionPoint).PointPrototype = connectionPointPrototype;
+			(*connectionPoint).owner = nodeHandle;
+			(*connectionPoint).indexInOwner = i;
+			(*node).addConnectionPoint(connectionPointHandle);
 			if (connections[0].connectionType == ConnectionPointType.IntermediateConnection && connectionPointPrototype.connectionType != ConnectionPointType.IntermediateConnection)
 			{
 				throw new Exception("intermediate + non intermediate connections can't be mixed");
