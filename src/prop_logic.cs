@@ -4,10 +4,10 @@ public static class PropLogic
 {
 	public unsafe static void setupProp(World world, Prop* prop)
 	{
-		PropPrototype propPrototypes = PropPrototypes.instance[(*prop).prototypeId];
-		for (int i = 0; i < propPrototypes.nodes.Count; i++)
+		PropPrototype propPrototype = PropPrototypes.instance[(*prop).prototypeId];
+		for (int i = 0; i < propPrototype.nodes.Count; i++)
 		{
-			NodeHandle nodeHandle = NodeLogic.addNode(world, propPrototypes.nodes[i].connections);
+			NodeHandle nodeHandle = NodeLogic.addNode(world, propPrototype.nodes[i].connections);
 			(*world.get(nodeHandle)).owner = (*prop).getHandleToSelf();
 			(*world.get(nodeHandle)).indexInOwner = i;
 			(*prop).addNode(nodeHandle);
