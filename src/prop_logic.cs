@@ -326,8 +326,8 @@ public static class PropLogic
 
 	public unsafe static void CollectCollectable(World world, Prop* prop)
 	{
-		InventoryItemPrototypeId cardinalId = (InventoryItemPrototypeId)(*prop).data.collectable.givenItem;
-		world.data.inventory.adjustCount(cardinalId, InventoryItemPrototypes.instance[cardinalId].stackMod * (*prop).data.collectable.amount);
+		InventoryItemPrototypeId givenItem = (InventoryItemPrototypeId)(*prop).data.collectable.givenItem;
+		world.data.inventory.adjustCount(givenItem, InventoryItemPrototypes.instance[givenItem].stackMod * (*prop).data.collectable.amount);
 	}
 
 	public unsafe static bool tryDisintegrateJunk(World world, Prop* prop)
