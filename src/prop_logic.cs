@@ -230,7 +230,7 @@ public static class PropLogic
 	public unsafe static void trySetUpgradeSlot(World world, Prop* prop, int index, bool upgraded)
 	{
 		PropPrototype propPrototype = PropPrototypes.instance[(*prop).prototypeId];
-		InventoryItemPrototypeId itemType = (InventoryItemPrototypeId)propPrototype.upgradeSlots[index].itemType;
+		InventoryItemPrototypeId itemType = propPrototype.upgradeSlots[index].itemType;
 		if (upgraded && !(*prop).getUpgraded(index))
 		{
 			if (world.data.inventory.getCount(itemType) > 0 || itemType == InventoryItemPrototypeId.None)
