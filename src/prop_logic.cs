@@ -16,7 +16,7 @@ public static class PropLogic
 		switch ((*prop).prototypeId)
 		{
 			case (PropPrototypeId.PlaceableLamp):
-				(*prop).data.junk.givenItem = 16;
+				(*prop).data.junk.givenItem = (byte)InventoryItemPrototypeId.LightUnit;
 				break;
 			case (PropPrototypeId.ToolRack):
 			case (PropPrototypeId.LootablePanel):
