@@ -166,8 +166,7 @@ public static class PropLogic
 		{
 			buildTime /= 2;
 		}
-		UInt64 result = (UInt64)(World.TICKS_PER_SECOND * buildTime);
-		return result;
+		return (UInt64)(World.TICKS_PER_SECOND * buildTime);
 	}
 
 	unsafe static int getComponentCostToMakeRecipe(Prop* prop)
