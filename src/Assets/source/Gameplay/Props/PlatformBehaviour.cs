@@ -89,7 +89,7 @@ public unsafe class PlatformBehaviour : PropBehaviour
 
         if (nextPlat != null)
         {
-            var lowerOfSelfAndNext = getLowerPlatform(selfPlat, nextNextPlat);
+            var nextLowPlat = getLowerPlatform(selfPlat, nextNextPlat);
 
             var startPos = (Vector3)nextPlat->position;
             var endPos = (Vector3)selfPlat->position;
@@ -105,7 +105,7 @@ public unsafe class PlatformBehaviour : PropBehaviour
             endToStart.y = 0;
             endToStart.Normalize();
 
-            if (lowerOfSelfAndNext == selfPlat)
+            if (nextLowPlat == selfPlat)
             {
                 startMul += 0.4f;
             }
