@@ -331,8 +331,8 @@ public class IntermediatePipeSphereBehaviour : PropBehaviour
 
     public override unsafe void Update()
     {
-        ulong tickDefault = 6;
-        if ((ulong)gameObject.GetInstanceID() % tickDefault != SystemHolder.instance.world.data.currentTick % tickDefault)
+        ulong tickModBase = 6;
+        if ((ulong)gameObject.GetInstanceID() % tickModBase != SystemHolder.instance.world.data.currentTick % tickModBase)
             return;
         Prop* prop = this.tryGetProp();
         if (prop == null)
@@ -453,8 +453,8 @@ public class MachineMakerBehaviour : PropBehaviour, IAmMovable, IOwnParts
 
     public override unsafe void Update()
     {
-        ulong tickDefault = 12;
-        if ((ulong)gameObject.GetInstanceID() % tickDefault != SystemHolder.instance.world.data.currentTick % tickDefault)
+        ulong tickModBase = 12;
+        if ((ulong)gameObject.GetInstanceID() % tickModBase != SystemHolder.instance.world.data.currentTick % tickModBase)
             return;
         Prop* prop =
             SystemHolder.instance.world.tryGet(this.propHandle, PropPrototypeId.MachineMaker);
@@ -562,8 +562,8 @@ public class PipeMakerBehaviour : PropBehaviour, IAmMovable, IOwnParts
 
     public override unsafe void Update()
     {
-        ulong tickDefault = 12;
-        if ((ulong)gameObject.GetInstanceID() % tickDefault != SystemHolder.instance.world.data.currentTick % tickDefault)
+        ulong tickModBase = 12;
+        if ((ulong)gameObject.GetInstanceID() % tickModBase != SystemHolder.instance.world.data.currentTick % tickModBase)
             return;
         Prop* prop =
             SystemHolder.instance.world.tryGet(this.propHandle, PropPrototypeId.PipeMaker);
@@ -743,8 +743,8 @@ public class RefreshableLootBehavior : PropBehaviour, IOwnParts
 
     public override unsafe void Update()
     {
-        ulong tickDefault = 12;
-        if ((ulong)gameObject.GetInstanceID() % tickDefault != SystemHolder.instance.world.data.currentTick % tickDefault)
+        ulong tickModBase = 12;
+        if ((ulong)gameObject.GetInstanceID() % tickModBase != SystemHolder.instance.world.data.currentTick % tickModBase)
             return;
         Prop* prop = SystemHolder.instance.world.tryGet(this.propHandle, this.PropPrototypeId);
         if (prop == null)
@@ -766,8 +766,8 @@ public abstract class ResearchNodeBehaviour : PropBehaviour
 
     public override void Update()
     {
-        ulong tickDefault = 12;
-        if ((ulong)gameObject.GetInstanceID() % tickDefault != SystemHolder.instance.world.data.currentTick % tickDefault)
+        ulong tickModBase = 12;
+        if ((ulong)gameObject.GetInstanceID() % tickModBase != SystemHolder.instance.world.data.currentTick % tickModBase)
             return;
 
         updateVisualisation();
