@@ -291,7 +291,7 @@ public class PlatformInteraction : InteractionMode
                     ret.endIdentifier =
                         new PlatformPointNetworkIdentifier(targetPlatformBehaviour.tryGetProp());
                     var targetPos = (Vector3)ret.endIdentifier.getPosition(world);
-                    if (targetPos == Utils.INVALID_VECTOR3 || (targetPos - ret.start).sqrMagnitude > 15 * 15)
+                    if (targetPos == Utils.INVALID_VECTOR3 || (targetPos - ret.start).sqrMagnitude > maxSegmentLength * maxSegmentLength)
                     {
                         ret.endIdentifier = PlatformPointNetworkIdentifier.INVALID;
                     }
