@@ -290,7 +290,7 @@ public class PlatformInteraction : InteractionMode
                 {
                     ret.endIdentifier =
                         new PlatformPointNetworkIdentifier(targetPlatformBehaviour.tryGetProp());
-                    var targetPos = (Vector3)ret.endIdentifier.getPosition(world);
+                    var targetPos = ret.endIdentifier.getPosition(world);
                     if (targetPos == Utils.INVALID_VECTOR3 || (targetPos - ret.start).sqrMagnitude > maxSegmentLength * maxSegmentLength)
                     {
                         ret.endIdentifier = PlatformPointNetworkIdentifier.INVALID;
@@ -312,7 +312,7 @@ public class PlatformInteraction : InteractionMode
                                                    (interactorTransform.forward * currentInteractionRange)), false);
         }
 
-        ret.end = (Vector3)ret.endIdentifier.getPosition(world);
+        ret.end = ret.endIdentifier.getPosition(world);
 
         return ret;
     }
