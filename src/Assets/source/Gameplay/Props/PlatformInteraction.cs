@@ -166,7 +166,6 @@ public class PlatformInteraction : InteractionMode
 
     private unsafe void updateToolLabels(Prop* targetPlatform, bool targetPlatformIsInvalidConnectionTarget, Utils.PlacementInfo attachSurfaceAtCursor, bool segmentTooLong, bool tryingToPlaceSecondFloatingPlatform)
     {
-        var world = SystemHolder.instance.world;
         if (startPosition.isInvalid())
         {
             if (targetPlatform != null)
