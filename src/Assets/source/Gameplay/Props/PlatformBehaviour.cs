@@ -29,17 +29,17 @@ public unsafe class PlatformBehaviour : PropBehaviour
         var self = tryGetPlatform(propHandle);
         if (self == null) return;
 
-        var prevPlatform = SystemHolder.instance.syncer.propSyncer.tryGet(self->data.platform.next) as PlatformBehaviour;
-        var nextPlatform = SystemHolder.instance.syncer.propSyncer.tryGet(self->data.platform.previous) as PlatformBehaviour;
-
-        if (prevPlatform != null)
-        {
-            prevPlatform.updateVisuals();
-        }
+        var nextPlatform = SystemHolder.instance.syncer.propSyncer.tryGet(self->data.platform.next) as PlatformBehaviour;
+        var prevPlatform = SystemHolder.instance.syncer.propSyncer.tryGet(self->data.platform.previous) as PlatformBehaviour;
 
         if (nextPlatform != null)
         {
             nextPlatform.updateVisuals();
+        }
+
+        if (prevPlatform != null)
+        {
+            prevPlatform.updateVisuals();
         }
     }
 
