@@ -96,7 +96,7 @@ public class PropSyncer
             return false;
         }
 
-        if ((prop->position - SystemHolder.instance.playerObject.transform.position).sqrMagnitude > 100 * 100)
+        if ((prop->position - SystemHolder.instance.playerObject.transform.position).sqrMagnitude > SystemSync.FADEOUT_DISTANCE * SystemSync.FADEOUT_DISTANCE)
         {
             return false;
         }
@@ -130,7 +130,7 @@ public class PropSyncer
             }
         }
 
-        const float spawnRadius = 90f;
+        const float spawnRadius = SystemSync.FADEIN_DISTANCE;
         const float spawnRadSq = spawnRadius * spawnRadius;
         for (int i = 0; i < world.props.slabs.size; i++)
         {
