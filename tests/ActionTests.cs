@@ -59,7 +59,7 @@ public unsafe class ActionTests
     {
         var world = empty();
         world.data.inventory.setCount(InventoryItemPrototypeId.LightUnit, 1);
-        var place = new PlacePropWithCostData { propPrototypeId = PropPrototypeId.PlaceableLamp, position = new Vec3f(1, 0, 2), cost = 16 };
+        var place = new PlacePropWithCostData { propPrototypeId = PropPrototypeId.PlaceableLamp, position = new Vec3f(1, 0, 2), cost = (byte)InventoryItemPrototypeId.LightUnit };
 
         act(world, place);
         act(world, place);
